@@ -1,8 +1,10 @@
 namespace FirmarPDFShell
 {
     using iTextSharp.text.pdf;
+    using PdfPKCS7 = iTextSharp.text.pdf.PdfPkcs7;
     using System;
     using System.Collections;
+    using System.Linq;
     using System.Diagnostics;
     using System.IO;
     
@@ -31,7 +33,7 @@ namespace FirmarPDFShell
             {
                 PdfReader reader = new PdfReader(filePath);
                 AcroFields af = reader.AcroFields;
-                ArrayList names = af.GetSignatureNames();
+                var names = af.GetSignatureNames();
                 for (int k = 0; k < names.Count; ++k)
                 {
                     String name = (String)names[k];
@@ -45,7 +47,7 @@ namespace FirmarPDFShell
                     Org.BouncyCastle.X509.X509Certificate[] certs = pk.Certificates;
                     Console.Out.WriteLine("Document modified: " + !pk.Verify());
 
-                    Object[] fails = PdfPKCS7.VerifyCertificates(certs, (ArrayList)ar, null, cal);
+                    Object[] fails = PdfPKCS7.VerifyCertificates(certs, ar.Cast<Org.BouncyCastle.X509.X509Certificate>().ToList(), null, cal);
                     if (fails == null)
                         Console.Out.WriteLine("Certificates verified against the KeyStore");
                     else
@@ -103,7 +105,7 @@ namespace FirmarPDFShell
                 appearance.Render = PdfSignatureAppearance.SignatureRender.NameAndDescription;
 
                 // specify the filter and subfilter for the signature dictionary
-                var dic = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_SHA1);
+                var dic = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Sha1);
                 dic.Date = new PdfDate(appearance.SignDate);
                 dic.Name = PdfPKCS7.GetSubjectFields(chain[0]).GetField("CN");
                 if (appearance.Reason != null)
@@ -120,8 +122,8 @@ namespace FirmarPDFShell
                 // reserve space for the signature dictionary
                 int estimatedSize = 4000;
 
-                Hashtable exc = new Hashtable();
-                exc[PdfName.CONTENTS] = estimatedSize * 2 + 2;
+                var exc = new System.util.NullValueDictionary<PdfName, int>();
+                exc[PdfName.Contents] = estimatedSize * 2 + 2;
                 appearance.PreClose(exc);
 
                 var sha1 = new SHA1CryptoServiceProvider();
@@ -145,7 +147,7 @@ namespace FirmarPDFShell
                  Array.Copy(sh, 0, paddedSig, 0, sh.Length);
 
                  //we add the signature to the document
-                 dic2.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
+                 dic2.Put(PdfName.Contents, new PdfString(paddedSig).SetHexWriting(true));
                  appearance.Close(dic2);
 
                  File.Delete("temp.pdf");
@@ -218,7 +220,7 @@ namespace FirmarPDFShell
 
                 X509CertificateParser cp = new X509CertificateParser();
                 Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { cp.ReadCertificate(enumerator.Current.RawData) };
-                certlist.Add(chain);
+                certlist.Add(chain[0]);
             }
 
             store.Close();
