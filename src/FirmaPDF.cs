@@ -88,6 +88,7 @@ namespace FirmarPDFShell
                         PdfStamper stamper = new PdfStamper(reader1, fileStreamOutput);
                         stamper.SetEncryption(false, null, "OWNER_PASSWORD_PLACEHOLDER", PdfWriter.ALLOW_PRINTING);
                         stamper.Close();
+                        fileStreamOutput.Close();
 
                         reader = new PdfReader("temp.pdf", password);
                         stp = PdfStamper.CreateSignature(reader, new FileStream(fileexit, FileMode.Create, FileAccess.Write), '\0', null, true);
