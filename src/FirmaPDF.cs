@@ -69,6 +69,7 @@ namespace FirmarPDFShell
                 Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { cp.ReadCertificate(certificate.RawData) };
                 PdfStamper stp;
                 PdfReader reader;
+                string temp = Path.GetTempFileName();
 
                 if (cfo) {
                     //comercializador
@@ -84,13 +85,13 @@ namespace FirmarPDFShell
                         reader = new PdfReader(filePath, password);
                         stp = PdfStamper.CreateSignature(reader, new FileStream(fileexit, FileMode.Create, FileAccess.Write), '\0', null, true);
                     } else {
-                        var fileStreamOutput = new FileStream("temp.pdf", FileMode.Create, FileAccess.Write);
+                        var fileStreamOutput = new FileStream(temp, FileMode.Create, FileAccess.Write);
                         PdfStamper stamper = new PdfStamper(reader1, fileStreamOutput);
                         stamper.SetEncryption(false, null, "OWNER_PASSWORD_PLACEHOLDER", PdfWriter.ALLOW_PRINTING);
                         stamper.Close();
                         fileStreamOutput.Close();
 
-                        reader = new PdfReader("temp.pdf", password);
+                        reader = new PdfReader(temp, password);
                         stp = PdfStamper.CreateSignature(reader, new FileStream(fileexit, FileMode.Create, FileAccess.Write), '\0', null, true);
                         
                     }
@@ -106,7 +107,7 @@ namespace FirmarPDFShell
                 appearance.Render = PdfSignatureAppearance.SignatureRender.NameAndDescription;
 
                 // specify the filter and subfilter for the signature dictionary
-                var dic = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Sha1);
+                var dic = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Detached);
                 dic.Date = new PdfDate(appearance.SignDate);
                 dic.Name = PdfPKCS7.GetSubjectFields(chain[0]).GetField("CN");
                 if (appearance.Reason != null)
@@ -127,20 +128,19 @@ namespace FirmarPDFShell
                 exc[PdfName.Contents] = estimatedSize * 2 + 2;
                 appearance.PreClose(exc);
 
-                var sha1 = new SHA1CryptoServiceProvider();
+                var range = new MemoryStream();
 
-                // calculate the digest
+                // read the signed byte range
                  var rg = appearance.RangeStream;
                 int read = 0;
                 byte[] buff = new byte[8192];
                 while ((read = rg.Read(buff, 0, 8192)) > 0)
                  {
-                    sha1.TransformBlock(buff, 0, read, buff, 0);
+                    range.Write(buff, 0, read);
                 }
                 
 
-                sha1.TransformFinalBlock(buff, 0, 0);
-                var sh = SignMsg(sha1.Hash, certificate, false);
+                var sh = SignMsg(range.ToArray(), certificate, true);
                  var paddedSig = new byte[estimatedSize];
 
                  var dic2 = new PdfDictionary();
@@ -151,7 +151,7 @@ namespace FirmarPDFShell
                  dic2.Put(PdfName.Contents, new PdfString(paddedSig).SetHexWriting(true));
                  appearance.Close(dic2);
 
-                 File.Delete("temp.pdf");
+                 File.Delete(temp);
 
                 Process.Start(fileexit);
 
@@ -169,6 +169,7 @@ namespace FirmarPDFShell
             // Create the object that define signing attributes
             var cmsSigner = new CmsSigner(signerCert);
             cmsSigner.IncludeOption = X509IncludeOption.EndCertOnly;
+            cmsSigner.DigestAlgorithm = new Oid("2.16.840.1.101.3.4.2.1"); // SHA-256
             signedCms.ComputeSignature(cmsSigner, false);
             return signedCms.Encode();
         }

@@ -87,6 +87,7 @@ namespace FirmarPDFShell.Tests
             Assert.True(fields.SignatureCoversWholeDocument(name));
             PdfPkcs7 pk = fields.VerifySignature(name);
             Assert.True(pk.Verify());
+            Assert.Equal("SHA256", pk.GetHashAlgorithm());
             Assert.Equal("Aprobado", pk.Reason);
             Assert.Equal("Lima", pk.Location);
             Assert.Equal("Firmante de Prueba", PdfPkcs7.GetSubjectFields(pk.SigningCertificate).GetField("CN"));
@@ -95,11 +96,12 @@ namespace FirmarPDFShell.Tests
         [Fact]
         public void FirmarColegioEncryptsAndSignsThenSignsAgainOnThe40BitBranch()
         {
+            File.WriteAllText("temp.pdf", "del usuario");
             Run("1", "firmar", "in.pdf", "out2.pdf", "Visado", "Cusco", "false");
             PdfReader reader = new PdfReader("out2.pdf");
             Assert.Equal(PdfWriter.STANDARD_ENCRYPTION_40, reader.GetCryptoMode());
             Assert.Single(reader.AcroFields.GetSignatureNames());
-            Assert.False(File.Exists("temp.pdf"));
+            Assert.Equal("del usuario", File.ReadAllText("temp.pdf"));
 
             Run("1", "firmar", "out2.pdf", "out3.pdf", "Visado", "Cusco", "false");
             AcroFields fields = new PdfReader("out3.pdf").AcroFields;
