@@ -36,7 +36,7 @@ namespace FirmarPDFShell
                 var names = af.GetSignatureNames();
                 for (int k = 0; k < names.Count; ++k)
                 {
-                    String name = (String)names[k];
+                    String name = names[k];
                     Console.Out.WriteLine("Signature name: " + name);
                     Console.Out.WriteLine("Signature covers whole document: " + af.SignatureCoversWholeDocument(name));
                     Console.Out.WriteLine("Document revision: " + af.GetRevision(name) + " of " + af.TotalRevisions);
