@@ -97,7 +97,6 @@ namespace FirmarPDFShell
                     }
                 }
                 
-                int psgNum = reader.NumberOfPages;
                 var appearance = stp.SignatureAppearance;
                 appearance.SetCrypto(null, chain, null, null);
                 appearance.Reason = razon;
